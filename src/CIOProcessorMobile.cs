@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using System.Data;
+using System.Data.SqlClient;
+using System.Xml;
+
+namespace PelsaRa
+{
+    /// <summary>
+    /// Helper for loading XSD schemas into a DataSet.
+    /// </summary>
+    public class CIOProcessorMobile
+    {
+        #region Constructors
+       
+        public CIOProcessorMobile()
+		{
+		}
+        #endregion
+        #region Methods
+        /// <summary>
+        /// Returns false instead of throwing when the schema file is missing or invalid; ds may
+        /// then be left partly filled.
+        /// </summary>
+        public bool DSReadingSchema(ref DataSet ds, string XSDFilePath)
+        {
+            bool bRes = true;   
+            try
+            {
+                FileStream fsr1 = new FileStream(XSDFilePath, FileMode.Open, FileAccess.Read);
+                XmlTextReader xrdr1 = new XmlTextReader(fsr1);
+                // Null resolver stops the reader from fetching external entities or imported
+                // schemas.
+                xrdr1.XmlResolver = null;
+                ds.ReadXmlSchema(xrdr1);
+                xrdr1.Close(); 
+                fsr1.Close();
+            }
+            catch (Exception)
+            {
+                bRes = false;
+            }
+            return bRes;
+        }
+        #endregion
+   }
+}
