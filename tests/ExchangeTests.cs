@@ -5,7 +5,6 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using PelsaRa;
 using PelsaRa.KWSLight102;
 using PelsaRa.Stubs;
 using Xunit;
@@ -18,7 +17,6 @@ namespace PelsaRa.Tests
     /// </summary>
     public class ExchangeTests : IDisposable
     {
-        static readonly string Shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data");
         const string Order = "<NewInvoices><file><FileID>PDA-01-0001</FileID></file><invoice><Customer>101</Customer></invoice></NewInvoices>";
 
         readonly string root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
@@ -42,9 +40,8 @@ namespace PelsaRa.Tests
                 File.WriteAllText(Path.Combine(device, name + ".txt"), "2026-11-01\n");
             File.WriteAllText(Path.Combine(device, "Users.xml"), "<Users><file><FileID>2026-11-01</FileID></file></Users>");
             File.WriteAllText(Path.Combine(device, "NewInvoices.xml"), Order);
-            File.Copy(Path.Combine(Shipped, "NewCustomersTempl.xml"), Path.Combine(device, "NewCustomers.xml"));
-
             data = Example.Program.DeviceData(url, device);
+            File.Copy(data.CustomersTemplFilePath, data.NewCustomersXMLFilePath);
         }
 
         public void Dispose()
@@ -145,7 +142,7 @@ namespace PelsaRa.Tests
             Assert.Equal(File.ReadAllBytes(Path.Combine(server, "Users.xml")), (byte[])files.Tables["Files"].Rows[0]["Users"]);
 
             DataSet items = new DataSet();
-            Assert.True(new CIOProcessorMobile().DSReadingSchema(ref items, Path.Combine(Shipped, "DataContainer.xsd")));
+            Assert.True(new CIOProcessorMobile().DSReadingSchema(ref items, data.DataContainerXSD));
             items.Tables["NewCustomers"].Rows.Add("C1", Encoding.UTF8.GetBytes("<NewCustomers/>"));
             Assert.Contains("NewCustomers 1", service.SetNewItems("M1", items));
             Assert.Equal("<NewCustomers/>", Server("Received/NewCustomers_C1.xml"));
