@@ -27,14 +27,16 @@ namespace PelsaRa
             bool bRes = true;   
             try
             {
-                FileStream fsr1 = new FileStream(XSDFilePath, FileMode.Open, FileAccess.Read);
-                XmlTextReader xrdr1 = new XmlTextReader(fsr1);
-                // Null resolver stops the reader from fetching external entities or imported
-                // schemas.
-                xrdr1.XmlResolver = null;
-                ds.ReadXmlSchema(xrdr1);
-                xrdr1.Close(); 
-                fsr1.Close();
+                using (FileStream fsr1 = new FileStream(XSDFilePath, FileMode.Open, FileAccess.Read))
+                {
+                    XmlTextReader xrdr1 = new XmlTextReader(fsr1);
+                    // Null resolver stops the reader from fetching external entities or imported
+                    // schemas.
+                    xrdr1.XmlResolver = null;
+                    ds.ReadXmlSchema(xrdr1);
+                    xrdr1.Close(); 
+                    fsr1.Close();
+                }
             }
             catch (Exception)
             {

@@ -18,7 +18,8 @@ namespace PelsaRa
 
     /// <summary>
     /// Paths and settings for one exchange; every path must point to an existing file, otherwise
-    /// that step is only logged and skipped.
+    /// that step is logged and skipped, and the exchange fails when the outgoing data can't be
+    /// built.
     /// </summary>
     public struct CommunicatorData 
     {
@@ -91,12 +92,11 @@ namespace PelsaRa
             // NewInvoices, NewCustomers and IDs tables by name.
             DSReadingSchema(ref msg.ds, m_communData.DataContainerXSD);
              
-            FillingDSToSend(ref msg.ds);
-
             KWSLight102.WebMessage res = new KWSLight102.WebMessage();
             
             try
             {
+                FillingDSToSend(ref msg.ds);
                 res = service.PDAExchangeWithDownloadOptions(PriceBalance,CustDebts,msg,ReleaseID,PDA);
 
                 if (!res.bSuccess)
@@ -108,8 +108,8 @@ namespace PelsaRa
             }
             catch( Exception e )
             {
-                // res is still the empty WebMessage created above when the call throws, so its
-                // Message adds nothing here.
+                // res is still the empty WebMessage created above when the data can't be built or
+                // the call throws, so its Message adds nothing here.
                 result.Message = res.Message + " Произошла ошибка: " + e.Message + " Данные не были обновлены!";
                 m_pfWriteErrLog(e.Message);
                 return result;
@@ -117,7 +117,14 @@ namespace PelsaRa
             
             // Local pending files are reset only after a successful reply, so unsent orders
             // survive a failed exchange.
-            ResetNewItems();
+            try
+            {
+                ResetNewItems();
+            }
+            catch (Exception e)
+            {
+                m_pfWriteErrLog(e.Message);
+            }
             result.Message = WriteNewItems(ref res.ds); 
             result.Success = true; 
             result.Message = res.Message + result.Message; 
@@ -170,6 +177,7 @@ namespace PelsaRa
             catch( Exception e )
             {
                 m_pfWriteErrLog(e.Message);
+                throw;
             }
         }
         /// <summary>
@@ -180,9 +188,11 @@ namespace PelsaRa
         {
             string resValue = "";
             
-            StreamReader sr = new StreamReader(TextFilePath);
-            resValue = sr.ReadLine().Trim();
-            sr.Close();
+            using (StreamReader sr = new StreamReader(TextFilePath))
+            {
+                resValue = sr.ReadLine().Trim();
+                sr.Close();
+            }
             return resValue;
         }
         /// <summary>
@@ -215,12 +225,14 @@ namespace PelsaRa
         {
             try 
             {
-                FileStream fss = new FileStream(XSDFilePath, FileMode.Open, FileAccess.Read);
-                XmlTextReader xrds = new XmlTextReader(fss);
-                xrds.XmlResolver = null;
-                ds.ReadXmlSchema(xrds);
-                xrds.Close(); 
-                fss.Close();
+                using (FileStream fss = new FileStream(XSDFilePath, FileMode.Open, FileAccess.Read))
+                {
+                    XmlTextReader xrds = new XmlTextReader(fss);
+                    xrds.XmlResolver = null;
+                    ds.ReadXmlSchema(xrds);
+                    xrds.Close(); 
+                    fss.Close();
+                }
             }
             catch (Exception e)
             {
@@ -234,21 +246,23 @@ namespace PelsaRa
             {
                 // Both files are opened before the schema is read, so the XML handle stays open
                 // while the XSD is parsed.
-                FileStream fsr = new FileStream(XMLFilePath, FileMode.Open, FileAccess.Read);
-                FileStream fss = new FileStream(XSDFilePath, FileMode.Open, FileAccess.Read);
-                XmlTextReader xrds = new XmlTextReader(fss);
-                xrds.XmlResolver = null;
-                // The schema must be read before the data so that the columns get their declared
-                // types.
-                ds.ReadXmlSchema(xrds);
-                xrds.Close(); 
-                fss.Close();
+                using (FileStream fsr = new FileStream(XMLFilePath, FileMode.Open, FileAccess.Read))
+                using (FileStream fss = new FileStream(XSDFilePath, FileMode.Open, FileAccess.Read))
+                {
+                    XmlTextReader xrds = new XmlTextReader(fss);
+                    xrds.XmlResolver = null;
+                    // The schema must be read before the data so that the columns get their
+                    // declared types.
+                    ds.ReadXmlSchema(xrds);
+                    xrds.Close(); 
+                    fss.Close();
          
-                XmlTextReader xrdr = new XmlTextReader(fsr);
-                xrdr.XmlResolver = null;
-                ds.ReadXml(xrdr);
-                xrdr.Close(); 
-                fsr.Close();
+                    XmlTextReader xrdr = new XmlTextReader(fsr);
+                    xrdr.XmlResolver = null;
+                    ds.ReadXml(xrdr);
+                    xrdr.Close(); 
+                    fsr.Close();
+                }
             }
             catch (Exception e)
             {
@@ -272,6 +286,7 @@ namespace PelsaRa
             catch (Exception e) 
             { 
                 m_pfWriteErrLog(e.Message);
+                throw;
             }
         } 
 
@@ -334,9 +349,11 @@ namespace PelsaRa
                 { 
                     File.Delete(FilePath); 
                 } 
-                FileStream fs = File.Create(FilePath); 
-                fs.Write(FileContent,0,FileContent.Length); 
-                fs.Close(); 
+                using (FileStream fs = File.Create(FilePath))
+                {
+                    fs.Write(FileContent,0,FileContent.Length); 
+                    fs.Close(); 
+                }
             } 
             catch (Exception e ) 
             { 

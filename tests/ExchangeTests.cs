@@ -117,6 +117,22 @@ namespace PelsaRa.Tests
             Assert.Contains("Данные не были обновлены", result.Message);
             Assert.Equal(Order, Device("NewInvoices.xml"));
             Assert.False(Directory.Exists(Path.Combine(server, "Received")));
+
+            // An order that can't be read is not sent without its content.
+            using (new FileStream(data.NewInvoicesXMLFilePath, FileMode.Open, FileAccess.Read, FileShare.Read))
+                Assert.False(sync.DoDataExchange(true, true, data, "1.0.2", "PDA-01").Success);
+            Assert.Equal(Order, Device("NewInvoices.xml"));
+            Assert.False(Directory.Exists(Path.Combine(server, "Received")));
+        }
+
+        [Fact]
+        public void DoDataExchangeThatCannotResetThePendingOrderStillWritesTheReceivedFiles()
+        {
+            CommunicatorData noTemplate = data;
+            noTemplate.InvoicesTemplFilePath = Path.Combine(root, "missing.xml");
+            DataExchangeResult result = sync.DoDataExchange(true, true, noTemplate, "1.0.2", "PDA-01");
+            Assert.True(result.Success, result.Message);
+            Assert.Equal(Server("Price.txt"), Device("Price.txt"));
         }
 
         [Fact]
