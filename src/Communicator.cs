@@ -273,7 +273,7 @@ namespace PelsaRa
         /// Reads the whole file into the column; files of 2 GB or more do not fit the int count
         /// used here.
         /// </summary>
-        private void AddFileContent(ref DataRow dr, string CulumnName, string FilePath) 
+        private void AddFileContent(ref DataRow dr, string ColumnName, string FilePath) 
         { 
             try 
             { 
@@ -281,7 +281,7 @@ namespace PelsaRa
                 byte[] b = new byte[s.Length]; 
                 s.Read(b,0,(int)s.Length); 
                 s.Close(); 
-                dr[CulumnName]= b ; 
+                dr[ColumnName]= b ; 
             } 
             catch (Exception e) 
             { 
