@@ -27,15 +27,15 @@ namespace PelsaRa
             bool bRes = true;   
             try
             {
-                using (FileStream fsr1 = new FileStream(XSDFilePath, FileMode.Open, FileAccess.Read))
+                using (FileStream fss = new FileStream(XSDFilePath, FileMode.Open, FileAccess.Read))
                 {
-                    XmlTextReader xrdr1 = new XmlTextReader(fsr1);
+                    XmlTextReader xrds = new XmlTextReader(fss);
                     // Null resolver stops the reader from fetching external entities or imported
                     // schemas.
-                    xrdr1.XmlResolver = null;
-                    ds.ReadXmlSchema(xrdr1);
-                    xrdr1.Close(); 
-                    fsr1.Close();
+                    xrds.XmlResolver = null;
+                    ds.ReadXmlSchema(xrds);
+                    xrds.Close(); 
+                    fss.Close();
                 }
             }
             catch (Exception)
