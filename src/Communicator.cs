@@ -397,10 +397,9 @@ namespace PelsaRa
             result.Success = false;
             try 
             {
-                KWSLight102.WebMessage res = new KWSLight102.WebMessage();
                 KWSLight102.FileExchange service = new KWSLight102.FileExchange();
                 service.Url =  service.Url.Replace("http://localhost/light102", Url);
-                res = service.HelloWorld(PDA,ReleaseID);
+                KWSLight102.WebMessage res = service.HelloWorld(PDA,ReleaseID);
                 result.Message = res.Message; 
                 result.Success = res.bSuccess;
             }
